@@ -56,7 +56,7 @@ namespace Microsoft.Maps.Plugins
         /// <summary>
         /// Properties only, one per property, and inherited by overriding properties.
         /// </summary>
-        public ExportSingleAttribute(string contract) : base(contract, Maps.Plugins.Cardinality.Single)
+        public ExportSingleAttribute(string contract) : base(contract, Cardinality.Single)
         {
             
         }
@@ -72,7 +72,7 @@ namespace Microsoft.Maps.Plugins
         /// Differs from ExportSingleAttribute only in passing Cardinality.Multiple, so the contract
         /// string alone names the export.
         /// </summary>
-        public ExportMultipleAttribute(string contract) : base(contract, Maps.Plugins.Cardinality.Multiple)
+        public ExportMultipleAttribute(string contract) : base(contract, Cardinality.Multiple)
         {
             
         }

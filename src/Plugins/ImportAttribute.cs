@@ -69,7 +69,7 @@ namespace Microsoft.Maps.Plugins
         /// The two-argument overload passes false here, so an import without an explicit flag
         /// requires at least one export.
         /// </summary>
-        public ImportSingleAttribute(string contract, ImportLoadPolicy loadPolicy, bool allowZeroExports) : base(contract, Maps.Plugins.Cardinality.Single)
+        public ImportSingleAttribute(string contract, ImportLoadPolicy loadPolicy, bool allowZeroExports) : base(contract, Cardinality.Single)
         {
             LoadPolicy = loadPolicy;
             AllowZeroExports = allowZeroExports;
@@ -95,7 +95,7 @@ namespace Microsoft.Maps.Plugins
         /// <summary>
         /// Takes no load policy or zero-export flag, unlike ImportSingleAttribute.
         /// </summary>
-        public ImportMultipleAttribute(string contract) : base(contract, Maps.Plugins.Cardinality.Multiple)
+        public ImportMultipleAttribute(string contract) : base(contract, Cardinality.Multiple)
         {
             
         }
